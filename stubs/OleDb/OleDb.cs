@@ -97,10 +97,10 @@ namespace System.Data.OleDb
             // where 子句由 DataTable.Select 求值，不符合的行被删除
             if (query.Groups[3].Success)
             {
-                DataRow[] kept = dataTable.Select(query.Groups[3].Value);
+                HashSet<DataRow> kept = new HashSet<DataRow>(dataTable.Select(query.Groups[3].Value));
                 foreach (DataRow row in dataTable.Select())
                 {
-                    if (Array.IndexOf(kept, row) < 0)
+                    if (!kept.Contains(row))
                         dataTable.Rows.Remove(row);
                 }
             }
