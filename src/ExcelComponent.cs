@@ -304,13 +304,19 @@ Employee")]
                     OleDbConnection connect = new OleDbConnection(connectString);
                     OleDbDataAdapter adapter = new OleDbDataAdapter(queryString, connect);
                     DataTable dataTable = new DataTable();
-                    adapter.Fill(dataTable);
-                    // WriteXml uses TableName as the element name of every row. A sheet "Sheet1"
-                    // gives one <Sheet1> element per row.
-                    dataTable.TableName = sheetName;
-                    adapter.Dispose();
-                    //删除临时文件
-                    File.Delete(filePath);
+                    try
+                    {
+                        adapter.Fill(dataTable);
+                        // WriteXml uses TableName as the element name of every row. A sheet "Sheet1"
+                        // gives one <Sheet1> element per row.
+                        dataTable.TableName = sheetName;
+                        adapter.Dispose();
+                    }
+                    finally
+                    {
+                        //删除临时文件
+                        File.Delete(filePath);
+                    }
 
                     //从dataTable中得到xml结果
                     StringWriter writer = new StringWriter();
@@ -355,15 +361,20 @@ Employee")]
         #endregion
 
         #region IComponentUI接口的实现
+        private static IntPtr icon = IntPtr.Zero;
         [Browsable(false)]
         public IntPtr Icon
 		{
 			get
 			{
+				// The native icon handle is made once; later calls hand out the same handle.
+				if (icon != IntPtr.Zero)
+					return icon;
 				ResourceManager rm = new ResourceManager("ExcelPipelineComponent.Resource", System.Reflection.Assembly.GetExecutingAssembly() );
 				Bitmap bmp = (Bitmap)rm.GetObject("EXCEL");
-				// GetHicon creates a native icon handle on each call to this getter.
-				return bmp.GetHicon();
+				icon = bmp.GetHicon();
+				bmp.Dispose();
+				return icon;
 			}
 		}
 

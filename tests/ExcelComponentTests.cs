@@ -90,12 +90,15 @@ namespace ExcelPipelineComponent.Tests
         }
 
         [Fact]
-        public void ExecuteRefusesAnEmptyNameSpaceAndAnUnknownSheet()
+        public void ExecuteRefusesAnEmptyNameSpaceAndAnUnknownSheetWithoutLeavingItsTemporaryFile()
         {
             Exception refused = Assert.ThrowsAny<Exception>(() => Load("Staff", "", "", true).Execute(new PipelineContext(), BookMessage()));
             Assert.Equal("Excel decoder 管道组件的NameSpace属性不能为空", refused.Message);
 
+            string tempFolder = Path.GetDirectoryName(Path.GetFullPath(@"c:\Temp\x.xls"));
+            int tempFiles = Directory.GetFiles(tempFolder, "*.xls").Length;
             Assert.ThrowsAny<Exception>(() => Execute("Nope", "", true));
+            Assert.Equal(tempFiles, Directory.GetFiles(tempFolder, "*.xls").Length);
         }
 
         [Fact]
