@@ -139,7 +139,7 @@ Employee")]
         #region 读属性包的数据到组件中
         public void Load( IPropertyBag propertyBag, int errorLog )
 		{
-			object val=null;
+			object sheetName = null;
             object filter = null;
             object nameSpace = null;
             object rootNode = null;
@@ -148,7 +148,7 @@ Employee")]
 			{
 				// A missing property raises ArgumentException, which is ignored. Values read
 				// before it are kept, and the rest stay null and get the defaults below.
-				propertyBag.Read("SheetName", out val, 0);
+				propertyBag.Read("SheetName", out sheetName, 0);
                 propertyBag.Read("Filter", out filter, 0);
                 propertyBag.Read("NameSpace", out nameSpace, 0);
                 propertyBag.Read("RootNode", out rootNode, 0);
@@ -165,7 +165,7 @@ Employee")]
 
 			// Absent properties become empty strings. Execute rejects an empty SheetName,
 			// NameSpace or RootNode.
-			if(val != null) SheetName = (string)val;
+			if(sheetName != null) SheetName = (string)sheetName;
 			else SheetName = "";
             if (filter != null) Filter = (string)filter;
             else Filter = "";
@@ -186,10 +186,10 @@ Employee")]
         public void Save( IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties )
 		{
 			//将属性写到属性包中
-			object xml = (object)(SheetName);
+			object sheetName = (object)(SheetName);
             // These names must match the ones read in Load, or the saved settings will not load
             // back.
-            propertyBag.Write("SheetName", ref xml);
+            propertyBag.Write("SheetName", ref sheetName);
 
             object filter = (object)(Filter);
             propertyBag.Write("Filter", ref filter);
