@@ -186,21 +186,21 @@ Employee")]
         public void Save( IPropertyBag propertyBag, bool clearDirty, bool saveAllProperties )
 		{
 			//将属性写到属性包中
-			object sheetName = (object)(SheetName);
+			object sheetName = SheetName;
             // These names must match the ones read in Load, or the saved settings will not load
             // back.
             propertyBag.Write("SheetName", ref sheetName);
 
-            object filter = (object)(Filter);
+            object filter = Filter;
             propertyBag.Write("Filter", ref filter);
 
-            object nameSpace = (object)(NameSpace);
+            object nameSpace = NameSpace;
             propertyBag.Write("NameSpace", ref nameSpace);
 
-            object rootNode = (object)(RootNode);
+            object rootNode = RootNode;
             propertyBag.Write("RootNode", ref rootNode);
 
-            object hdr = (object)(HDR);
+            object hdr = HDR;
             propertyBag.Write("HDR", ref hdr);
         }
         #endregion
